@@ -30,6 +30,16 @@ namespace MideLix.Tests
             return Form.txtLog.Lines.Last(line => line.Length > 0);
         }
 
+        /// <summary>
+        /// Clear the log before the click, click, and give the lines logged
+        /// </summary>
+        private string[] Click(Button button)
+        {
+            Form.chkClear.Checked = true;
+            button.PerformClick();
+            return Form.txtLog.Lines.Where(line => line.Length > 0).ToArray();
+        }
+
         private void OpenPort(string name)
         {
             Form.cmbPort.Text = name;
@@ -67,6 +77,43 @@ namespace MideLix.Tests
             Form.cmbLanguage.SelectedIndex = 1;
             Assert.Equal("开端口", Form.btnOpenPort.Text);
             Assert.Equal("示例科技RFID模块PC演示程序", Form.Text);
+        }
+
+        [Fact]
+        public void ReaderButtonWithPortClosedCallsNothing()
+        {
+            Assert.Equal(new[] { "Open Port First" }, Click(Form.btnSleep));
+        }
+
+        [Fact]
+        public void ReaderMemoryWrittenReadsBack()
+        {
+            OpenPort("COM1");
+            Form.txtMemAddr.Text = "32";
+            Form.txtMemData.Text = "01 02 A3";
+            Assert.Equal("Flash Write OK", Click(Form.btnMemWrite).Last());
+            Form.txtMemData.Text = "";
+            Form.txtMemCount.Text = "3";
+            Assert.Equal("Flash Read OK", Click(Form.btnMemRead).Last());
+            Assert.Equal("01 02 A3", Form.txtMemData.Text);
+        }
+
+        [Fact]
+        public void SystemKeyOfFiveBytesCallsNothing()
+        {
+            OpenPort("COM1");
+            Form.txtSysKey.Text = "FF FF FF FF FF";
+            Assert.Equal(new[] { "The Key Must Be 6 Bytes Hex Code" }, Click(Form.btnKeyDown));
+        }
+
+        [Fact]
+        public void ActiveModeLogsUploadedSerialNumber()
+        {
+            OpenPort("COM1");
+            Form.rdoCommandMode.Checked = false;
+            string[] lines = Click(Form.btnWorkMode);
+            Assert.Contains(" In:3A 5C 91 07", lines);
+            Assert.Equal("Active Mode OK, only for YW-411", lines.Last());
         }
     }
 }
