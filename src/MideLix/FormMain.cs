@@ -32,12 +32,20 @@ namespace MideLix
         internal TextBox txtMemAddr, txtMemCount, txtMemData, txtIICAddr, txtSysKeyIndex, txtSysKey;
         internal ComboBox cmbNewBaud;
         internal RadioButton rdoAntennaOn, rdoAutoRequestOff, rdoCommandMode;
+        internal ComboBox cmbSearchMode, cmbRequestMode, cmbKeyAB;
+        internal RadioButton rdoCommandKey;
+        internal TextBox txtCardKey, txtCardKeyIndex, txtBlock, txtCardData, txtValue;
+        internal Button btnRequest, btnBlockRead, btnBlockWrite, btnInitValue, btnIncValue, btnDecValue, btnReadValue;
         internal Button btnMemRead, btnMemWrite, btnIICRead, btnIICSet, btnKeyDown, btnNewBaud, btnAntenna, btnWorkMode, btnSleep;
 
         /// <summary>
         /// the bauds of the port and of the module
         /// </summary>
         private static readonly object[] Bauds = { 9600, 19200, 38400, 57600, 115200 };
+        /// <summary>
+        /// the search modes in the order of their list
+        /// </summary>
+        private static readonly byte[] SearchModes = { RFIDModule.SEARCHMODE_14443A, RFIDModule.SEARCHMODE_14443B, RFIDModule.SEARCHMODE_15693, RFIDModule.SEARCHMODE_ST };
 
         /// <summary>
         /// Build the window, register the traffic callback and show the welcome line
@@ -49,14 +57,10 @@ namespace MideLix
             LangRes.InitialWord();
             ClientSize = new Size(940, 640);
 
-            cmbLanguage = Put<ComboBox>(this, 0, 90, 10, 100);
-            cmbLanguage.DropDownStyle = ComboBoxStyle.DropDownList;
-            cmbLanguage.Items.AddRange(new object[] { "English", "中文" });
-            cmbLanguage.SelectedIndex = 0;
+            cmbLanguage = List(this, 90, 10, 100, "English", "中文");
             cmbLanguage.SelectedIndexChanged += (s, e) => SetLanguage(cmbLanguage.SelectedIndex);
             Put<Label>(this, 41, 10, 13, 80);
-            cmbModel = Put<ComboBox>(this, 0, 200, 10, 420);
-            cmbModel.DropDownStyle = ComboBoxStyle.DropDownList;
+            cmbModel = List(this, 200, 10, 420);
             chkClear = Put<CheckBox>(this, 85, 640, 10, 250);
 
             GroupBox grpPort = Put<GroupBox>(this, 40, 10, 40, 920, 55);
@@ -65,10 +69,7 @@ namespace MideLix
             cmbPort.Items.AddRange(SerialPort.GetPortNames());
             cmbPort.Text = cmbPort.Items.Count > 0 ? (string)cmbPort.Items[0] : "COM1";
             Put<Label>(grpPort, 37, 200, 23, 60);
-            cmbBaud = Put<ComboBox>(grpPort, 0, 260, 20, 100);
-            cmbBaud.DropDownStyle = ComboBoxStyle.DropDownList;
-            cmbBaud.Items.AddRange(Bauds);
-            cmbBaud.SelectedIndex = 0;
+            cmbBaud = List(grpPort, 260, 20, 100, Bauds);
             btnOpenPort = Btn(grpPort, 38, 380, 19, OpenPort, false);
             btnClosePort = Btn(grpPort, 39, 480, 19, ClosePort, false);
 
@@ -88,10 +89,7 @@ namespace MideLix
             btnKeyDown = Btn(grpKey, 19, 130, 18, DownKey);
             txtSysKey = Field(grpKey, 14, 10, 50, 80, 120, "FF FF FF FF FF FF");
             GroupBox grpNewBaud = Put<GroupBox>(grpModule, 5, 10, 105, 180, 65);
-            cmbNewBaud = Put<ComboBox>(grpNewBaud, 0, 10, 25, 75);
-            cmbNewBaud.DropDownStyle = ComboBoxStyle.DropDownList;
-            cmbNewBaud.Items.AddRange(Bauds);
-            cmbNewBaud.SelectedIndex = 0;
+            cmbNewBaud = List(grpNewBaud, 10, 25, 75, Bauds);
             btnNewBaud = Btn(grpNewBaud, 15, 90, 23, () => Report(RFIDModule.YW_ComNewBaud((int)cmbNewBaud.SelectedItem), 45, 46));
             GroupBox grpAntenna = Put<GroupBox>(grpModule, 6, 200, 105, 365, 65);
             rdoAntennaOn = Pair(grpAntenna, 20, 21, 10, 15);
@@ -101,6 +99,26 @@ namespace MideLix
             rdoCommandMode = Pair(grpWorkMode, 24, 25, 10, 15);
             btnWorkMode = Btn(grpWorkMode, 15, 140, 23, () => Report(RFIDModule.YW_SetAutoRequestMode(!rdoCommandMode.Checked), 49, 50));
             btnSleep = Btn(grpModule, 8, 820, 128, () => Report(RFIDModule.YW_ModuleSleep(), 51, 52));
+
+            GroupBox grpCard = Put<GroupBox>(this, 0, 10, 285, 920, 170);
+            cmbSearchMode = List(grpCard, 10, 20, 80, "14443A", "14443B", "15693", "ST");
+            cmbRequestMode = List(grpCard, 95, 20, 80, "ALL", "ACTIVE");
+            btnRequest = Btn(grpCard, 26, 180, 18, RequestCard);
+            cmbKeyAB = List(grpCard, 10, 60, 60, "Key A", "Key B");
+            rdoCommandKey = Pair(grpCard, 27, 13, 80, 55);
+            txtCardKey = Put<TextBox>(grpCard, 0, 215, 55, 130);
+            txtCardKey.Text = "FF FF FF FF FF FF";
+            txtCardKeyIndex = Put<TextBox>(grpCard, 0, 215, 78, 40);
+            txtCardKeyIndex.Text = "0";
+            txtBlock = Field(grpCard, 28, 360, 55, 60, 40, "4");
+            btnBlockRead = Btn(grpCard, 16, 470, 53, ReadBlock);
+            btnBlockWrite = Btn(grpCard, 17, 555, 53, WriteBlock);
+            txtCardData = Field(grpCard, 11, 360, 85, 60, 350, "");
+            txtValue = Field(grpCard, 18, 10, 125, 60, 80, "100");
+            btnInitValue = Btn(grpCard, 29, 160, 123, () => Purse(RFIDModule.YW_InitiaPurse, 71, 70));
+            btnIncValue = Btn(grpCard, 30, 245, 123, () => Purse(RFIDModule.YW_IncPurse, 73, 72));
+            btnDecValue = Btn(grpCard, 31, 330, 123, () => Purse(RFIDModule.YW_DecPurse, 75, 74));
+            btnReadValue = Btn(grpCard, 32, 415, 123, ReadPurse);
 
             txtLog = Put<TextBox>(this, 0, 10, 460, 920, 170);
             txtLog.Multiline = true;
@@ -125,6 +143,18 @@ namespace MideLix
             if (WordIndex > 0) control.Tag = WordIndex;
             parent.Controls.Add(control);
             return control;
+        }
+
+        /// <summary>
+        /// Create a list to choose from, with the first item chosen
+        /// </summary>
+        private ComboBox List(Control parent, int x, int y, int width, params object[] items)
+        {
+            ComboBox list = Put<ComboBox>(parent, 0, x, y, width);
+            list.DropDownStyle = ComboBoxStyle.DropDownList;
+            list.Items.AddRange(items);
+            if (items.Length > 0) list.SelectedIndex = 0;
+            return list;
         }
 
         /// <summary>
@@ -209,11 +239,12 @@ namespace MideLix
         }
 
         /// <summary>
-        /// Log OkWord for a status of 0 or more, FailWord for a negative one; true on success
+        /// Log FailWord for a negative status, else OkWord where there is one; true on success
         /// </summary>
         private bool Report(int status, int OkWord, int FailWord)
         {
-            Say(status >= 0 ? OkWord : FailWord);
+            if (status < 0) Say(FailWord);
+            else if (OkWord > 0) Say(OkWord);
             return status >= 0;
         }
 
@@ -333,6 +364,78 @@ namespace MideLix
         {
             byte[] key = HexOf(txtSysKey, 6, 61);
             if (key != null) Report(RFIDModule.YW_DownKey(Num(txtSysKeyIndex), key), 62, 63);
+        }
+
+        /// <summary>
+        /// Search the cards of the chosen mode and log the number of the card found
+        /// </summary>
+        private void RequestCard()
+        {
+            byte[] cardNo = new byte[16];
+            if (RFIDModule.YW_SearchCardMode(SearchModes[cmbSearchMode.SelectedIndex]) < 0) Say(64);
+            else
+            {
+                int count = RFIDModule.YW_RequestCard(cmbRequestMode.SelectedIndex == 0 ? RFIDModule.REQUESTMODE_ALL : RFIDModule.REQUESTMODE_ACTIVE, cardNo, new byte[16]);
+                if (Report(count, 0, 65)) Log(ToHex(cardNo, count));
+            }
+        }
+
+        /// <summary>
+        /// Key A or Key B of the card calls
+        /// </summary>
+        private byte KeyAB => cmbKeyAB.SelectedIndex == 0 ? RFIDModule.KEY_A : RFIDModule.KEY_B;
+
+        /// <summary>
+        /// KEYMODE_NOW with Command Key, KEYMODE_DOWN with the key stored at KeyIndex
+        /// </summary>
+        private byte KeyMode => rdoCommandKey.Checked ? RFIDModule.KEYMODE_NOW : RFIDModule.KEYMODE_DOWN;
+
+        /// <summary>
+        /// Command Key for KEYMODE_NOW, else an unused key; null after logging 61 when it is not 6 bytes
+        /// </summary>
+        private byte[] CardKey()
+        {
+            return rdoCommandKey.Checked ? HexOf(txtCardKey, 6, 61) : new byte[6];
+        }
+
+        /// <summary>
+        /// Read the card's block into Data
+        /// </summary>
+        private void ReadBlock()
+        {
+            byte[] key = CardKey(), data = new byte[16];
+            if (key != null && Report(RFIDModule.YW_ReadaBlock(KeyAB, KeyMode, (byte)Num(txtCardKeyIndex), key, Num(txtBlock), data), 0, 66)) txtCardData.Text = ToHex(data, 16);
+        }
+
+        /// <summary>
+        /// Write the 16 bytes of Data to the card's block
+        /// </summary>
+        private void WriteBlock()
+        {
+            byte[] key = CardKey(), data = key == null ? null : HexOf(txtCardData, 16, 67);
+            if (data != null) Report(RFIDModule.YW_WriteaBlock(KeyAB, KeyMode, (byte)Num(txtCardKeyIndex), key, Num(txtBlock), data), 69, 68);
+        }
+
+        /// <summary>
+        /// Initial, increase or decrease the purse in the card's block by Value
+        /// </summary>
+        private void Purse(Func<byte, byte, byte, byte[], int, int, int> call, int OkWord, int FailWord)
+        {
+            byte[] key = CardKey();
+            int money;
+            if (key == null) return;
+            if (!int.TryParse(txtValue.Text, out money)) Say(FailWord);
+            else Report(call(KeyAB, KeyMode, (byte)Num(txtCardKeyIndex), key, Num(txtBlock), money), OkWord, FailWord);
+        }
+
+        /// <summary>
+        /// Read the purse in the card's block into Value
+        /// </summary>
+        private void ReadPurse()
+        {
+            byte[] key = CardKey();
+            int money = 0;
+            if (key != null && Report(RFIDModule.YW_ReadPurse(KeyAB, KeyMode, (byte)Num(txtCardKeyIndex), key, Num(txtBlock), ref money), 0, 76)) txtValue.Text = money.ToString();
         }
     }
 }

@@ -46,6 +46,16 @@ namespace MideLix.Tests
             Form.btnOpenPort.PerformClick();
         }
 
+        /// <summary>
+        /// Open the port and request the card of a search mode; give the last line logged
+        /// </summary>
+        private string Request(int SearchModeIndex)
+        {
+            OpenPort("COM1");
+            Form.cmbSearchMode.SelectedIndex = SearchModeIndex;
+            return Click(Form.btnRequest).Last();
+        }
+
         [Fact]
         public void StartShowsTitleAndWelcome()
         {
@@ -114,6 +124,51 @@ namespace MideLix.Tests
             string[] lines = Click(Form.btnWorkMode);
             Assert.Contains(" In:3A 5C 91 07", lines);
             Assert.Equal("Active Mode OK, only for YW-411", lines.Last());
+        }
+
+        [Fact]
+        public void RequestShowsCardNumber()
+        {
+            Assert.Equal("3A 5C 91 07", Request(0));
+        }
+
+        [Fact]
+        public void MifareBlockWrittenReadsBack()
+        {
+            Request(0);
+            Form.txtBlock.Text = "5";
+            Form.txtCardData.Text = "00112233445566778899AABBCCDDEEFF";
+            Assert.Equal("Write Data OK", Click(Form.btnBlockWrite).Last());
+            Form.txtCardData.Text = "";
+            Click(Form.btnBlockRead);
+            Assert.Equal("00 11 22 33 44 55 66 77 88 99 AA BB CC DD EE FF", Form.txtCardData.Text);
+        }
+
+        [Fact]
+        public void PurseCounts()
+        {
+            Request(0);
+            Form.txtBlock.Text = "8";
+            Form.txtValue.Text = "100";
+            Click(Form.btnInitValue);
+            Form.txtValue.Text = "5";
+            Click(Form.btnIncValue);
+            Form.txtValue.Text = "3";
+            Click(Form.btnDecValue);
+            Click(Form.btnReadValue);
+            Assert.Equal("102", Form.txtValue.Text);
+            Form.txtValue.Text = "103";
+            Assert.Equal("DEC Value Fail", Click(Form.btnDecValue).Last());
+        }
+
+        [Fact]
+        public void WrongKeyOrDataLengthFails()
+        {
+            Request(0);
+            Form.txtCardKey.Text = "00 11 22 33 44 55";
+            Assert.Equal("Read Data Fail", Click(Form.btnBlockRead).Last());
+            Form.txtCardData.Text = "00 11";
+            Assert.Equal(new[] { "The Data Must Be 16 Bytes Hex Code" }, Click(Form.btnBlockWrite));
         }
     }
 }
