@@ -3,6 +3,7 @@ using System.Drawing;
 using System.IO.Ports;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
+using static MIREVIK.RFIDModule;
 using MIREVIK;
 
 namespace MideLix
@@ -24,19 +25,22 @@ namespace MideLix
         /// true between a successful Open Port and Close Port
         /// </summary>
         internal bool PortOpened;
+        /// <summary>
+        /// UID of the ISO15693 tag found by the last Request, for its block calls
+        /// </summary>
+        private byte[] TagUid = new byte[8];
 
         internal ComboBox cmbLanguage, cmbModel, cmbPort, cmbBaud;
         internal CheckBox chkClear;
         internal Button btnOpenPort, btnClosePort;
         internal TextBox txtLog;
         internal TextBox txtMemAddr, txtMemCount, txtMemData, txtIICAddr, txtSysKeyIndex, txtSysKey;
-        internal ComboBox cmbNewBaud;
-        internal RadioButton rdoAntennaOn, rdoAutoRequestOff, rdoCommandMode;
+        internal RadioButton rdoCommandMode;
         internal ComboBox cmbSearchMode, cmbRequestMode, cmbKeyAB;
         internal RadioButton rdoCommandKey;
-        internal TextBox txtCardKey, txtCardKeyIndex, txtBlock, txtCardData, txtValue;
-        internal Button btnRequest, btnBlockRead, btnBlockWrite, btnInitValue, btnIncValue, btnDecValue, btnReadValue;
-        internal Button btnMemRead, btnMemWrite, btnIICRead, btnIICSet, btnKeyDown, btnNewBaud, btnAntenna, btnWorkMode, btnSleep;
+        internal TextBox txtCardKey, txtCardKeyIndex, txtBlock, txtCardData, txtValue, txtCos;
+        internal Button btnReset, btnSend, btnRequest, btnBlockRead, btnBlockWrite, btnInitValue, btnIncValue, btnDecValue, btnReadValue;
+        internal Button btnMemRead, btnMemWrite, btnKeyDown, btnWorkMode, btnSleep;
 
         /// <summary>
         /// the bauds of the port and of the module
@@ -45,7 +49,7 @@ namespace MideLix
         /// <summary>
         /// the search modes in the order of their list
         /// </summary>
-        private static readonly byte[] SearchModes = { RFIDModule.SEARCHMODE_14443A, RFIDModule.SEARCHMODE_14443B, RFIDModule.SEARCHMODE_15693, RFIDModule.SEARCHMODE_ST };
+        private static readonly byte[] SearchModes = { SEARCHMODE_14443A, SEARCHMODE_14443B, SEARCHMODE_15693, SEARCHMODE_ST };
 
         /// <summary>
         /// Build the window, register the traffic callback and show the welcome line
@@ -82,28 +86,31 @@ namespace MideLix
             btnMemWrite = Btn(grpMemory, 17, 300, 48, WriteMemory);
             GroupBox grpIIC = Put<GroupBox>(grpModule, 3, 440, 20, 200, 80);
             txtIICAddr = Field(grpIIC, 12, 10, 20, 80, 40, "");
-            btnIICRead = Btn(grpIIC, 16, 10, 48, ReadIICAddr);
-            btnIICSet = Btn(grpIIC, 15, 105, 48, SetIICAddr);
+            Btn(grpIIC, 16, 10, 48, ReadIICAddr);
+            Btn(grpIIC, 15, 105, 48, SetIICAddr);
             GroupBox grpKey = Put<GroupBox>(grpModule, 4, 650, 20, 220, 80);
             txtSysKeyIndex = Field(grpKey, 13, 10, 20, 80, 30, "0");
             btnKeyDown = Btn(grpKey, 19, 130, 18, DownKey);
             txtSysKey = Field(grpKey, 14, 10, 50, 80, 120, "FF FF FF FF FF FF");
             GroupBox grpNewBaud = Put<GroupBox>(grpModule, 5, 10, 105, 180, 65);
-            cmbNewBaud = List(grpNewBaud, 10, 25, 75, Bauds);
-            btnNewBaud = Btn(grpNewBaud, 15, 90, 23, () => Report(RFIDModule.YW_ComNewBaud((int)cmbNewBaud.SelectedItem), 45, 46));
+            ComboBox cmbNewBaud = List(grpNewBaud, 10, 25, 75, Bauds);
+            Btn(grpNewBaud, 15, 90, 23, () => Report(YW_ComNewBaud((int)cmbNewBaud.SelectedItem), 45, 46));
             GroupBox grpAntenna = Put<GroupBox>(grpModule, 6, 200, 105, 365, 65);
-            rdoAntennaOn = Pair(grpAntenna, 20, 21, 10, 15);
-            rdoAutoRequestOff = Pair(grpAntenna, 22, 23, 140, 15);
-            btnAntenna = Btn(grpAntenna, 15, 275, 23, () => Report(RFIDModule.YW_AntennaStatus(rdoAntennaOn.Checked, !rdoAutoRequestOff.Checked), 47, 48));
+            RadioButton rdoAntennaOn = Pair(grpAntenna, 20, 21, 10, 15);
+            RadioButton rdoAutoRequestOff = Pair(grpAntenna, 22, 23, 140, 15);
+            Btn(grpAntenna, 15, 275, 23, () => Report(YW_AntennaStatus(rdoAntennaOn.Checked, !rdoAutoRequestOff.Checked), 47, 48));
             GroupBox grpWorkMode = Put<GroupBox>(grpModule, 7, 575, 105, 230, 65);
             rdoCommandMode = Pair(grpWorkMode, 24, 25, 10, 15);
-            btnWorkMode = Btn(grpWorkMode, 15, 140, 23, () => Report(RFIDModule.YW_SetAutoRequestMode(!rdoCommandMode.Checked), 49, 50));
-            btnSleep = Btn(grpModule, 8, 820, 128, () => Report(RFIDModule.YW_ModuleSleep(), 51, 52));
+            btnWorkMode = Btn(grpWorkMode, 15, 140, 23, () => Report(YW_SetAutoRequestMode(!rdoCommandMode.Checked), 49, 50));
+            btnSleep = Btn(grpModule, 8, 820, 128, () => Report(YW_ModuleSleep(), 51, 52));
 
             GroupBox grpCard = Put<GroupBox>(this, 0, 10, 285, 920, 170);
             cmbSearchMode = List(grpCard, 10, 20, 80, "14443A", "14443B", "15693", "ST");
             cmbRequestMode = List(grpCard, 95, 20, 80, "ALL", "ACTIVE");
             btnRequest = Btn(grpCard, 26, 180, 18, RequestCard);
+            btnReset = Btn(grpCard, 33, 275, 18, ResetCard);
+            txtCos = Field(grpCard, 34, 370, 20, 50, 290, "0084000008");
+            btnSend = Btn(grpCard, 35, 720, 18, SendCos);
             cmbKeyAB = List(grpCard, 10, 60, 60, "Key A", "Key B");
             rdoCommandKey = Pair(grpCard, 27, 13, 80, 55);
             txtCardKey = Put<TextBox>(grpCard, 0, 215, 55, 130);
@@ -115,9 +122,9 @@ namespace MideLix
             btnBlockWrite = Btn(grpCard, 17, 555, 53, WriteBlock);
             txtCardData = Field(grpCard, 11, 360, 85, 60, 350, "");
             txtValue = Field(grpCard, 18, 10, 125, 60, 80, "100");
-            btnInitValue = Btn(grpCard, 29, 160, 123, () => Purse(RFIDModule.YW_InitiaPurse, 71, 70));
-            btnIncValue = Btn(grpCard, 30, 245, 123, () => Purse(RFIDModule.YW_IncPurse, 73, 72));
-            btnDecValue = Btn(grpCard, 31, 330, 123, () => Purse(RFIDModule.YW_DecPurse, 75, 74));
+            btnInitValue = Btn(grpCard, 29, 160, 123, () => Purse(YW_InitiaPurse, 71, 70));
+            btnIncValue = Btn(grpCard, 30, 245, 123, () => Purse(YW_IncPurse, 73, 72));
+            btnDecValue = Btn(grpCard, 31, 330, 123, () => Purse(YW_DecPurse, 75, 74));
             btnReadValue = Btn(grpCard, 32, 415, 123, ReadPurse);
 
             txtLog = Put<TextBox>(this, 0, 10, 460, 920, 170);
@@ -127,7 +134,7 @@ namespace MideLix
 
             SetLanguage(0);
             CallBackAutoUp = new TCallBackAutoUp(OnCallBackAutoUp);
-            RFIDModule.YW_SetCMDCALLBack(CallBackAutoUp);
+            YW_SetCMDCALLBack(CallBackAutoUp);
             Say(87);
         }
 
@@ -304,7 +311,7 @@ namespace MideLix
         private void OpenPort()
         {
             Match number = Regex.Match(cmbPort.Text, @"\d+");
-            PortOpened = number.Success && RFIDModule.YW_ComInitial(int.Parse(number.Value), (int)cmbBaud.SelectedItem) >= 0;
+            PortOpened = number.Success && YW_ComInitial(int.Parse(number.Value), (int)cmbBaud.SelectedItem) >= 0;
             Say(PortOpened ? 81 : 43);
         }
 
@@ -313,7 +320,7 @@ namespace MideLix
         /// </summary>
         private void ClosePort()
         {
-            RFIDModule.YW_ComFree();
+            YW_ComFree();
             PortOpened = false;
             Say(82);
         }
@@ -325,7 +332,7 @@ namespace MideLix
         {
             int count = Num(txtMemCount);
             byte[] data = new byte[Math.Max(count, 0)];
-            if (Report(RFIDModule.YW_ReadReaderMemory(Num(txtMemAddr), count, data), 53, 54)) txtMemData.Text = ToHex(data, count);
+            if (Report(YW_ReadReaderMemory(Num(txtMemAddr), count, data), 53, 54)) txtMemData.Text = ToHex(data, count);
         }
 
         /// <summary>
@@ -335,7 +342,7 @@ namespace MideLix
         {
             byte[] data = FromHex(txtMemData.Text);
             if (data == null) Say(56);
-            else Report(RFIDModule.YW_WriteReaderMemory(Num(txtMemAddr), data.Length, data), 55, 56);
+            else Report(YW_WriteReaderMemory(Num(txtMemAddr), data.Length, data), 55, 56);
         }
 
         /// <summary>
@@ -343,7 +350,7 @@ namespace MideLix
         /// </summary>
         private void ReadIICAddr()
         {
-            int addr = RFIDModule.YW_GetIICAddr();
+            int addr = YW_GetIICAddr();
             if (Report(addr, 57, 58)) txtIICAddr.Text = addr.ToString("X2");
         }
 
@@ -354,7 +361,7 @@ namespace MideLix
         {
             byte[] addr = FromHex(txtIICAddr.Text);
             if (addr == null || addr.Length != 1) Say(60);
-            else Report(RFIDModule.YW_SetIICAddr(addr[0]), 59, 60);
+            else Report(YW_SetIICAddr(addr[0]), 59, 60);
         }
 
         /// <summary>
@@ -363,7 +370,7 @@ namespace MideLix
         private void DownKey()
         {
             byte[] key = HexOf(txtSysKey, 6, 61);
-            if (key != null) Report(RFIDModule.YW_DownKey(Num(txtSysKeyIndex), key), 62, 63);
+            if (key != null) Report(YW_DownKey(Num(txtSysKeyIndex), key), 62, 63);
         }
 
         /// <summary>
@@ -372,48 +379,107 @@ namespace MideLix
         private void RequestCard()
         {
             byte[] cardNo = new byte[16];
-            if (RFIDModule.YW_SearchCardMode(SearchModes[cmbSearchMode.SelectedIndex]) < 0) Say(64);
+            byte count15693 = 0, dsfid = 0;
+            if (YW_SearchCardMode(SearchMode) < 0) Say(64);
+            else if (SearchMode == SEARCHMODE_15693)
+            {
+                if (Report(YW_ISO15693_Inventory(cardNo, ref dsfid, ref count15693), 0, 65)) Log(ToHex(TagUid = cardNo, count15693));
+            }
+            else if (SearchMode == SEARCHMODE_ST)
+            {
+                if (Report(YW_SR512_Active(new byte[16]) < 0 ? -1 : YW_SR512_GetUID(cardNo), 0, 80)) Log(ToHex(cardNo, 8));
+            }
             else
             {
-                int count = RFIDModule.YW_RequestCard(cmbRequestMode.SelectedIndex == 0 ? RFIDModule.REQUESTMODE_ALL : RFIDModule.REQUESTMODE_ACTIVE, cardNo, new byte[16]);
+                int count = YW_RequestCard(cmbRequestMode.SelectedIndex == 0 ? REQUESTMODE_ALL : REQUESTMODE_ACTIVE, cardNo, new byte[16]);
                 if (Report(count, 0, 65)) Log(ToHex(cardNo, count));
             }
         }
 
         /// <summary>
+        /// The chosen search mode
+        /// </summary>
+        private byte SearchMode => SearchModes[cmbSearchMode.SelectedIndex];
+
+        /// <summary>
+        /// true in the search modes of the tags with 4-byte blocks, ISO15693 and ST
+        /// </summary>
+        private bool TagMode => SearchMode == SEARCHMODE_15693 || SearchMode == SEARCHMODE_ST;
+
+        /// <summary>
         /// Key A or Key B of the card calls
         /// </summary>
-        private byte KeyAB => cmbKeyAB.SelectedIndex == 0 ? RFIDModule.KEY_A : RFIDModule.KEY_B;
+        private byte KeyAB => cmbKeyAB.SelectedIndex == 0 ? KEY_A : KEY_B;
 
         /// <summary>
         /// KEYMODE_NOW with Command Key, KEYMODE_DOWN with the key stored at KeyIndex
         /// </summary>
-        private byte KeyMode => rdoCommandKey.Checked ? RFIDModule.KEYMODE_NOW : RFIDModule.KEYMODE_DOWN;
+        private byte KeyMode => rdoCommandKey.Checked ? KEYMODE_NOW : KEYMODE_DOWN;
 
         /// <summary>
         /// Command Key for KEYMODE_NOW, else an unused key; null after logging 61 when it is not 6 bytes
         /// </summary>
         private byte[] CardKey()
         {
-            return rdoCommandKey.Checked ? HexOf(txtCardKey, 6, 61) : new byte[6];
+            return rdoCommandKey.Checked && !TagMode ? HexOf(txtCardKey, 6, 61) : new byte[6];
         }
 
         /// <summary>
-        /// Read the card's block into Data
+        /// Read the block of the card or tag into Data
         /// </summary>
         private void ReadBlock()
         {
             byte[] key = CardKey(), data = new byte[16];
-            if (key != null && Report(RFIDModule.YW_ReadaBlock(KeyAB, KeyMode, (byte)Num(txtCardKeyIndex), key, Num(txtBlock), data), 0, 66)) txtCardData.Text = ToHex(data, 16);
+            byte count = 0;
+            if (key != null && Report(SearchMode == SEARCHMODE_15693 ? YW_ISO15693_Read(0, TagUid, (byte)Num(txtBlock), 1, data, ref count)
+                : SearchMode == SEARCHMODE_ST ? YW_SR512_Read(Num(txtBlock), data)
+                : YW_ReadaBlock(KeyAB, KeyMode, (byte)Num(txtCardKeyIndex), key, Num(txtBlock), data), 0, 66)) txtCardData.Text = ToHex(data, TagMode ? 4 : 16);
         }
 
         /// <summary>
-        /// Write the 16 bytes of Data to the card's block
+        /// Write Data to the block of the card (16 bytes) or tag (4 bytes)
         /// </summary>
         private void WriteBlock()
         {
-            byte[] key = CardKey(), data = key == null ? null : HexOf(txtCardData, 16, 67);
-            if (data != null) Report(RFIDModule.YW_WriteaBlock(KeyAB, KeyMode, (byte)Num(txtCardKeyIndex), key, Num(txtBlock), data), 69, 68);
+            byte[] key = CardKey(), data = key == null ? null : TagMode ? HexOf(txtCardData, 4, 77) : HexOf(txtCardData, 16, 67);
+            if (data != null) Report(SearchMode == SEARCHMODE_15693 ? YW_ISO15693_Write(0, TagUid, (byte)Num(txtBlock), 4, data)
+                : SearchMode == SEARCHMODE_ST ? YW_SR512_Write(Num(txtBlock), data)
+                : YW_WriteaBlock(KeyAB, KeyMode, (byte)Num(txtCardKeyIndex), key, Num(txtBlock), data), 69, 68);
+        }
+
+        /// <summary>
+        /// true, after logging 94, for YW-401 in 14443B: its CPU calls cover type A alone
+        /// </summary>
+        private bool CpuUnsupported()
+        {
+            if (cmbModel.SelectedIndex != 4 || SearchMode != SEARCHMODE_14443B) return false;
+            Say(94);
+            return true;
+        }
+
+        /// <summary>
+        /// Reset the CPU card of the search mode and log its answer
+        /// </summary>
+        private void ResetCard()
+        {
+            byte[] answer = new byte[256];
+            int count = 0;
+            if (!CpuUnsupported() && Report(SearchMode == SEARCHMODE_14443B ? YW_BCPU_Reset(0, ref count, answer)
+                : SearchMode != SEARCHMODE_14443A ? -1
+                : cmbModel.SelectedIndex == 4 ? YW_M401ACPU_Reset(ref count, answer) : YW_ACPU_Reset(ref count, answer), 0, 78)) Log(ToHex(answer, count));
+        }
+
+        /// <summary>
+        /// Send the COS command to the CPU card of the search mode and log its reply
+        /// </summary>
+        private void SendCos()
+        {
+            byte[] cos = FromHex(txtCos.Text), reply = new byte[512];
+            int count = 0;
+            if (!CpuUnsupported() && Report(cos == null ? -1
+                : SearchMode == SEARCHMODE_14443B ? YW_BCPU_COS(cos.Length, cos, ref count, reply)
+                : SearchMode != SEARCHMODE_14443A ? -1
+                : cmbModel.SelectedIndex == 4 ? YW_M401ACPU_COS(cos.Length, cos, ref count, reply) : YW_ACPU_COS(cos.Length, cos, ref count, reply), 0, 79)) Log(ToHex(reply, count));
         }
 
         /// <summary>
@@ -435,7 +501,7 @@ namespace MideLix
         {
             byte[] key = CardKey();
             int money = 0;
-            if (key != null && Report(RFIDModule.YW_ReadPurse(KeyAB, KeyMode, (byte)Num(txtCardKeyIndex), key, Num(txtBlock), ref money), 0, 76)) txtValue.Text = money.ToString();
+            if (key != null && Report(YW_ReadPurse(KeyAB, KeyMode, (byte)Num(txtCardKeyIndex), key, Num(txtBlock), ref money), 0, 76)) txtValue.Text = money.ToString();
         }
     }
 }

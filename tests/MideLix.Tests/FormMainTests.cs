@@ -23,14 +23,6 @@ namespace MideLix.Tests
         }
 
         /// <summary>
-        /// The last line of the log
-        /// </summary>
-        private string LastLine()
-        {
-            return Form.txtLog.Lines.Last(line => line.Length > 0);
-        }
-
-        /// <summary>
         /// Clear the log before the click, click, and give the lines logged
         /// </summary>
         private string[] Click(Button button)
@@ -40,10 +32,10 @@ namespace MideLix.Tests
             return Form.txtLog.Lines.Where(line => line.Length > 0).ToArray();
         }
 
-        private void OpenPort(string name)
+        private string OpenPort(string name)
         {
             Form.cmbPort.Text = name;
-            Form.btnOpenPort.PerformClick();
+            return Click(Form.btnOpenPort).Last();
         }
 
         /// <summary>
@@ -61,23 +53,20 @@ namespace MideLix.Tests
         {
             TLangRes lang = Form.LangRes;
             Assert.Equal(lang.GetWord(86), Form.Text);
-            Assert.Equal(lang.GetWord(87), LastLine());
+            Assert.Equal(lang.GetWord(87), Form.txtLog.Lines[0]);
         }
 
         [Fact]
         public void PortOpensAndCloses()
         {
-            OpenPort("COM3");
-            Assert.Equal("Port Opened", LastLine());
-            Form.btnClosePort.PerformClick();
-            Assert.Equal("Port Closed", LastLine());
+            Assert.Equal("Port Opened", OpenPort("COM3"));
+            Assert.Equal("Port Closed", Click(Form.btnClosePort).Last());
         }
 
         [Fact]
         public void PortNameWithoutNumberFails()
         {
-            OpenPort("COM");
-            Assert.Equal("Open Port Fail", LastLine());
+            Assert.Equal("Open Port Fail", OpenPort("COM"));
             Assert.False(Form.PortOpened);
         }
 
@@ -169,6 +158,42 @@ namespace MideLix.Tests
             Assert.Equal("Read Data Fail", Click(Form.btnBlockRead).Last());
             Form.txtCardData.Text = "00 11";
             Assert.Equal(new[] { "The Data Must Be 16 Bytes Hex Code" }, Click(Form.btnBlockWrite));
+        }
+
+        [Fact]
+        public void TagBlocksWrittenReadBack()
+        {
+            foreach (int mode in new[] { 2, 3 })
+            {
+                Assert.Matches("^([0-9A-F]{2} ){7}[0-9A-F]{2}$", Request(mode));
+                Form.txtBlock.Text = "2";
+                Form.txtCardData.Text = "DE AD BE E" + mode;
+                Assert.Equal("Write Data OK", Click(Form.btnBlockWrite).Last());
+                Form.txtCardData.Text = "";
+                Click(Form.btnBlockRead);
+                Assert.Equal("DE AD BE E" + mode, Form.txtCardData.Text);
+            }
+            Form.txtCardData.Text = "DE AD BE";
+            Assert.Equal(new[] { "The Data Must Be 4 Bytes Hex Code" }, Click(Form.btnBlockWrite));
+        }
+
+        [Fact]
+        public void CpuCardAnswersGetChallengeAfterReset()
+        {
+            Request(0);
+            Assert.Equal("COS Execute Fail", Click(Form.btnSend).Last());
+            Assert.Matches("^[0-9A-F]{2}( [0-9A-F]{2})+$", Click(Form.btnReset).Last());
+            Form.txtCos.Text = "00 84 00 00 08";
+            Assert.Matches("^([0-9A-F]{2} ){8}90 00$", Click(Form.btnSend).Last());
+        }
+
+        [Fact]
+        public void Yw401WithTypeBCallsNothing()
+        {
+            Request(1);
+            Form.cmbModel.SelectedIndex = 4;
+            Assert.Equal(new[] { "Not Supported with your selected Model" }, Click(Form.btnReset));
+            Assert.Equal(new[] { "Not Supported with your selected Model" }, Click(Form.btnSend));
         }
     }
 }
