@@ -267,7 +267,7 @@ namespace MideLix
         /// <summary>
         /// Bytes of hex text, spaces allowed; null when the text is not hex
         /// </summary>
-        internal static byte[] FromHex(string text)
+        private static byte[] FromHex(string text)
         {
             string hex = text.Replace(" ", "");
             if (hex.Length % 2 != 0 || !Regex.IsMatch(hex, "^[0-9A-Fa-f]*$")) return null;
@@ -290,7 +290,7 @@ namespace MideLix
         /// <summary>
         /// Bytes as hex separated by spaces
         /// </summary>
-        internal static string ToHex(byte[] data, int count)
+        private static string ToHex(byte[] data, int count)
         {
             return BitConverter.ToString(data, 0, count).Replace('-', ' ');
         }
