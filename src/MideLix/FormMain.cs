@@ -448,11 +448,16 @@ namespace MideLix
         }
 
         /// <summary>
+        /// true when the model chosen is YW-401 (word 92)
+        /// </summary>
+        private bool ModelYW401 => cmbModel.SelectedIndex == 4;
+
+        /// <summary>
         /// true, after logging 94, for YW-401 in 14443B: its CPU calls cover type A alone
         /// </summary>
         private bool CpuUnsupported()
         {
-            if (cmbModel.SelectedIndex != 4 || SearchMode != SEARCHMODE_14443B) return false;
+            if (!ModelYW401 || SearchMode != SEARCHMODE_14443B) return false;
             Say(94);
             return true;
         }
@@ -466,7 +471,7 @@ namespace MideLix
             int count = 0;
             if (!CpuUnsupported() && Report(SearchMode == SEARCHMODE_14443B ? YW_BCPU_Reset(0, ref count, answer)
                 : SearchMode != SEARCHMODE_14443A ? -1
-                : cmbModel.SelectedIndex == 4 ? YW_M401ACPU_Reset(ref count, answer) : YW_ACPU_Reset(ref count, answer), 0, 78)) Log(ToHex(answer, count));
+                : ModelYW401 ? YW_M401ACPU_Reset(ref count, answer) : YW_ACPU_Reset(ref count, answer), 0, 78)) Log(ToHex(answer, count));
         }
 
         /// <summary>
@@ -479,7 +484,7 @@ namespace MideLix
             if (!CpuUnsupported() && Report(cos == null ? -1
                 : SearchMode == SEARCHMODE_14443B ? YW_BCPU_COS(cos.Length, cos, ref count, reply)
                 : SearchMode != SEARCHMODE_14443A ? -1
-                : cmbModel.SelectedIndex == 4 ? YW_M401ACPU_COS(cos.Length, cos, ref count, reply) : YW_ACPU_COS(cos.Length, cos, ref count, reply), 0, 79)) Log(ToHex(reply, count));
+                : ModelYW401 ? YW_M401ACPU_COS(cos.Length, cos, ref count, reply) : YW_ACPU_COS(cos.Length, cos, ref count, reply), 0, 79)) Log(ToHex(reply, count));
         }
 
         /// <summary>
