@@ -70,6 +70,18 @@ static const BYTE *cpuBPupi = cpuAnswer[1] + 1;
 /** The search mode that YW_SearchCardMode set: only the cards of that mode answer */
 static BYTE searchMode = 'A';
 
+/** True when a card of this search mode can answer: the antenna is on and the mode was set */
+static int answers(BYTE mode)
+{
+    return antennaOn && searchMode == mode;
+}
+
+/** True when DataLen bytes from AddrBegin lie inside the reader's memory */
+static int inMemory(int AddrBegin, int DataLen)
+{
+    return AddrBegin >= 0 && DataLen > 0 && AddrBegin + DataLen <= (int)sizeof readerMemory;
+}
+
 /** The card as delivered: its serial number in block 0, FF FF FF FF FF FF for both keys */
 static void __attribute__((constructor)) setup(void)
 {
@@ -84,7 +96,7 @@ static void __attribute__((constructor)) setup(void)
  *  has the block, else NULL */
 static BYTE *tagBlock(BYTE mode, const BYTE *PUID, int BlockID)
 {
-    if (!antennaOn || searchMode != mode || BlockID < 0) return 0;
+    if (!answers(mode) || BlockID < 0) return 0;
     if (mode == 'S') return BlockID < 16 ? sr512[BlockID] : 0;
     return BlockID < 28 && !memcmp(PUID, iso15693Uid, 8) ? iso15693[BlockID] : 0;
 }
@@ -92,7 +104,7 @@ static BYTE *tagBlock(BYTE mode, const BYTE *PUID, int BlockID)
 /** Resets the CPU card of a type (0 A, 1 B) and gives its answer */
 static int cpuResetCard(BYTE cmd, int type, int *rtLen, BYTE *pData)
 {
-    int ok = antennaOn && searchMode == "AB"[type];
+    int ok = answers("AB"[type]);
     cpuReset[type] = ok;
     *rtLen = ok ? 8 : 0;
     memcpy(pData, cpuAnswer[type], 8);
@@ -122,7 +134,7 @@ static BYTE *mifareBlock(BYTE *param, BYTE KeyAB, BYTE KeyMode, BYTE KeyIndx, co
     param[2] = KeyIndx;
     memcpy(param + 3, key, 6);
     param[9] = BlockAddr;
-    if (!antennaOn || searchMode != 'A' || BlockAddr < 0 || BlockAddr > 63 || (KeyMode && KeyIndx > 15)) return 0;
+    if (!answers('A') || BlockAddr < 0 || BlockAddr > 63 || (KeyMode && KeyIndx > 15)) return 0;
     return memcmp(mifare[BlockAddr | 3] + (KeyAB ? 10 : 0), key, 6) ? 0 : mifare[BlockAddr];
 }
 
@@ -169,7 +181,7 @@ int YW_ComFree(void)
 int YW_ReadReaderMemory(int AddrBegin, int DataLen, BYTE *DataRead)
 {
     BYTE param[] = {AddrBegin, DataLen};
-    int ok = AddrBegin >= 0 && DataLen > 0 && AddrBegin + DataLen <= (int)sizeof readerMemory;
+    int ok = inMemory(AddrBegin, DataLen);
     if (ok) memcpy(DataRead, readerMemory + AddrBegin, DataLen);
     return exchange(0x10, param, 2, ok ? 0 : -1, DataRead, DataLen);
 }
@@ -177,7 +189,7 @@ int YW_ReadReaderMemory(int AddrBegin, int DataLen, BYTE *DataRead)
 int YW_WriteReaderMemory(int AddrBegin, int DataLen, const BYTE *DataToWrite)
 {
     BYTE param[2 + sizeof readerMemory] = {AddrBegin, DataLen};
-    int ok = AddrBegin >= 0 && DataLen > 0 && AddrBegin + DataLen <= (int)sizeof readerMemory;
+    int ok = inMemory(AddrBegin, DataLen);
     if (!ok) return exchange(0x11, param, 2, -1, 0, 0);
     memcpy(readerMemory + AddrBegin, DataToWrite, DataLen);
     memcpy(param + 2, DataToWrite, DataLen);
@@ -249,7 +261,7 @@ int YW_SearchCardMode(BYTE Mode)
 /** The status is the length of the card number that CardNo receives */
 int YW_RequestCard(BYTE CardMode, BYTE *CardNo, BYTE *OtherInfo)
 {
-    int ok = antennaOn && (searchMode == 'A' || searchMode == 'B');
+    int ok = answers('A') || answers('B');
     if (ok) memcpy(CardNo, searchMode == 'A' ? mifareUid : cpuBPupi, sizeof mifareUid);
     return exchange(0x1A, &CardMode, 1, ok ? sizeof mifareUid : -1, CardNo, sizeof mifareUid);
 }
@@ -291,7 +303,7 @@ int YW_ReadPurse(BYTE KeyAB, BYTE KeyMode, BYTE KeyIndx, const BYTE *Key, int Bl
 
 int YW_ISO15693_Inventory(BYTE *PData, BYTE *DSFID, BYTE *PLen)
 {
-    int ok = antennaOn && searchMode == '1';
+    int ok = answers('1');
     *DSFID = 0;
     *PLen = ok ? 8 : 0;
     memcpy(PData, iso15693Uid, 8);
@@ -322,14 +334,14 @@ int YW_ISO15693_Write(BYTE Model, const BYTE *PUID, BYTE BlockID, BYTE DataLen, 
 /** CHIPID receives the chip ID of the SR512 tag in the field */
 int YW_SR512_Active(BYTE *CHIPID)
 {
-    int ok = antennaOn && searchMode == 'S';
+    int ok = answers('S');
     CHIPID[0] = sr512Uid[7];
     return exchange(0x33, 0, 0, ok ? 0 : -1, CHIPID, 1);
 }
 
 int YW_SR512_GetUID(BYTE *UID)
 {
-    int ok = antennaOn && searchMode == 'S';
+    int ok = answers('S');
     memcpy(UID, sr512Uid, 8);
     return exchange(0x34, 0, 0, ok ? 0 : -1, UID, 8);
 }
