@@ -26,8 +26,7 @@ namespace MideLix.Properties
             {
                 if (resourceMan == null)
                 {
-                    ResourceManager resourceManager = new ResourceManager("MideLix.Properties.Resources", typeof (Resources).Assembly);
-                    resourceMan = resourceManager;
+                    resourceMan = new ResourceManager("MideLix.Properties.Resources", typeof (Resources).Assembly);
                 }
                 return resourceMan;
             }
