@@ -57,8 +57,6 @@ namespace MideLix
         public FormMain()
         {
             LangRes.Lang = new string[95];
-            LangRes.iLangIndex = 0;
-            LangRes.InitialWord();
             ClientSize = new Size(940, 640);
 
             cmbLanguage = List(this, 90, 10, 100, "English", "中文");
